@@ -1,0 +1,21 @@
+using System;
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Makes a session channel of contract T to the service valueB under the base address valueA,
+    /// over net.tcp without security. Each wrapper has its own factory.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress(new Uri(new Uri(valueA), valueB)));
+            Channel = factory.CreateChannel();
+        }
+    }
+}
