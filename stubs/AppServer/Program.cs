@@ -12,7 +12,7 @@ namespace AppServer
         {
             AppServerHost host = new AppServerHost(int.Parse(args[0]), args.Skip(1));
             host.Open();
-            Console.WriteLine("AppServer listening at net.tcp://localhost:" + args[0] + "/KNmBranozaWCF");
+            Console.WriteLine("AppServer listening at " + host.Description.Endpoints[0].Address);
             Thread.Sleep(Timeout.Infinite);
         }
     }
