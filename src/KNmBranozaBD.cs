@@ -110,18 +110,11 @@ namespace KNmBranozaBD
                     return lo_Resultado;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 this.InicializaServer();
-                lo_Resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lo_Resultado == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return lo_Resultado;
-                }
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -317,6 +310,7 @@ namespace KNmBranozaBD
         {
             g_valueA = valueA; 
             g_valueB = valueB; 
+            if (com != null) ((IClientChannel)com).Abort();
             // A new channel means a new server session (the contract requires sessions), so a
             // login must follow before other calls.
             com = new KactusDiscovery.ServiceWrapper<KNmBranozaBD.ServiceReference.IKNmBranozaWCF>(valueA, valueB).Channel;
@@ -545,8 +539,8 @@ namespace KNmBranozaBD
         }
 
         /// <summary>
-        /// Retried once after a reconnect on both communication errors and timeouts. A statement
-        /// whose first attempt reached the server may therefore run twice.
+        /// Retried once after a reconnect on communication errors. After a timeout the session is
+        /// rebuilt but the statement is not sent again, as it may already have run on the server.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -574,11 +568,7 @@ namespace KNmBranozaBD
             catch (TimeoutException ex)
             {
                 this.InicializaServer();
-                object[] arg = (object[])pDataIN;
-                object[] resul;
-                int result = com.EjecutarSQL(arg, out resul, out pStError);
-                pDataOUT = resul;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -236,6 +236,10 @@ namespace KNmBranozaBD.Tests
         {
             Connect();
             Restart("ana:secreto");
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => server.AS_ApplyUpdates("P", "d1", 0, out count, ref ownerData)).Message);
+            Assert.Equal("", Records("P", -1, DBNull.Value));
+            Restart("ana:secreto");
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal("ana", ((object[])dataOut)[0]);
             Restart("ana:secreto");
