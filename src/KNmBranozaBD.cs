@@ -46,8 +46,8 @@ namespace KNmBranozaBD
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_baseAddress;
+        private String g_serviceName;
         /// <summary>
         /// User-facing text sent instead of the transport message when a call gives up after a lost
         /// or timed-out connection. The exception type name is prepended to it.
@@ -66,7 +66,7 @@ namespace KNmBranozaBD
         private void InicializaServer()
         {
             // Must run before the login, because the login goes over the channel this creates.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_baseAddress, g_serviceName);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -303,13 +303,13 @@ namespace KNmBranozaBD
             }
         }
         /// <summary>
-        /// The two values are passed unchanged to the service wrapper and also stored for later
-        /// reconnects.
+        /// The two values (the server's base address and the service's name under it) are passed
+        /// unchanged to the service wrapper and also stored for later reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA; 
-            g_valueB = valueB; 
+            g_baseAddress = valueA; 
+            g_serviceName = valueB; 
             if (com != null) ((IClientChannel)com).Abort();
             // A new channel means a new server session (the contract requires sessions), so a
             // login must follow before other calls.

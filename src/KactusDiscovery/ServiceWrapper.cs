@@ -4,17 +4,17 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Makes a session channel of contract T to the service valueB under the base address valueA,
-    /// over net.tcp without security. Each wrapper has its own factory.
+    /// Makes a session channel of contract T to the service serviceName under baseAddress, over
+    /// net.tcp without security. Each wrapper has its own factory.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string baseAddress, string serviceName)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress(new Uri(new Uri(valueA), valueB)));
+                new EndpointAddress(new Uri(new Uri(baseAddress), serviceName)));
             Channel = factory.CreateChannel();
         }
     }
