@@ -97,7 +97,7 @@ namespace KNmBranozaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 lo_Resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -146,7 +146,7 @@ namespace KNmBranozaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 ls_Resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lo_Params, ref OwnerData);
@@ -185,7 +185,7 @@ namespace KNmBranozaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_DataRequest(ProviderName, lo_data);
@@ -210,7 +210,7 @@ namespace KNmBranozaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_GetProviderNames();
@@ -235,7 +235,7 @@ namespace KNmBranozaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -260,7 +260,7 @@ namespace KNmBranozaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -324,10 +324,9 @@ namespace KNmBranozaBD
                 // Stored before the cast, so a later reconnect replays exactly this input. If the
                 // cast fails, the stored value is still replaced.
                 this.g_data_in = p_data_in;
-                Object[] laArgumentos = (Object[])p_data_in;
                 Object[] loArgumentos;
 
-                int resultado = com.ProgramLogin(laArgumentos, out loArgumentos, out p_txtError);
+                int resultado = com.ProgramLogin((Object[])p_data_in, out loArgumentos, out p_txtError);
 
                 p_data_out = loArgumentos;
                 return resultado;
@@ -457,10 +456,9 @@ namespace KNmBranozaBD
         {
             try
             {
-                Object[] larrPrograma = (Object[])pArrPrograma;
                 object[] resul;
 
-                com.BuscarPathProgramaArreglo(larrPrograma, pStParams, pStTipUsua, pStCodUsua, out resul);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out resul);
                 pDataOUT = resul;
             }
             catch (FaultException ex)
@@ -488,9 +486,7 @@ namespace KNmBranozaBD
         {
             try
             {
-                Object[] arg = (Object[])pDataIN;
-                int resultado = com.GenerarRMT(arg);
-                return resultado;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -517,8 +513,7 @@ namespace KNmBranozaBD
         {
             try
             {
-                Object[] larrArgum = (Object[])pDataIN;
-                com.AsignaEmpresa(larrArgum);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -546,9 +541,8 @@ namespace KNmBranozaBD
         {
             try
             {
-                object[] arg = (object[])pDataIN;
                 object[] resul;
-                int result = com.EjecutarSQL(arg, out resul, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out resul, out pStError);
                 pDataOUT = resul;
                 return result;
             }
@@ -556,12 +550,11 @@ namespace KNmBranozaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 this.InicializaServer();
-                object[] arg = (object[])pDataIN;
                 object[] resul;
-                int result = com.EjecutarSQL(arg, out resul, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out resul, out pStError);
                 pDataOUT = resul;
                 return result;
             }
