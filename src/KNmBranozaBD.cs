@@ -316,7 +316,7 @@ namespace KNmBranozaBD
             com = new KactusDiscovery.ServiceWrapper<KNmBranozaBD.ServiceReference.IKNmBranozaWCF>(valueA, valueB).Channel;
         }
 
-        //Metodos del IServerAppserver
+        //Metodos del IKNmBranoza
         public int ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError)
         {
             try
@@ -361,7 +361,7 @@ namespace KNmBranozaBD
             if (pDataIN is System.DBNull)
             {
                 arg = new Object[1];
-                arg[0] = ""; // Works for C+ +5.0
+                arg[0] = ""; // Works for C++ 5.0
             }
             else
             {
